@@ -35,8 +35,8 @@ namespace SpeckOracle
             var speck = new Speck32();
             speck.expand_key(key, 7);
 
-            var sr = new StreamReader(inpath);
-            var sw = new StreamWriter(outpath);
+            using var sr = new StreamReader(inpath);
+            using var sw = new StreamWriter(outpath);
 
             while (sr.Peek() >= 0)
             {

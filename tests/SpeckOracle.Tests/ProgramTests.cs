@@ -39,6 +39,11 @@ namespace SpeckOracle.Tests
 
             Assert.Equal(new[] { "17c81650 111dc20f", "8a30ff79 c721ee97" }, File.ReadAllLines(outpath));
             Assert.Contains($"{inpath} was encrypted and saved to {outpath}", output);
+
+            // A field that is not whole hex stops the job, but the lines written before it are kept.
+            File.WriteAllLines(inpath, new[] { "00000000 00000001", "ABC 12345678" });
+            Assert.ThrowsAny<Exception>(() => RunCaptured(() => RunMain(inpath, outpath)));
+            Assert.Equal(new[] { "17c81650 111dc20f" }, File.ReadAllLines(outpath));
             File.Delete(inpath);
             File.Delete(outpath);
         }
