@@ -41,13 +41,13 @@ namespace SpeckOracle
             while (sr.Peek() >= 0)
             {
                 var line = sr.ReadLine().Trim();
-                var temp = line.Split(' ');
+                var pair = line.Split(' ');
                 // Blank lines and lines without exactly one single-space-separated pair are
                 // skipped silently, so the output can have fewer lines than the input.
-                if (temp.Length != 2) continue;
+                if (pair.Length != 2) continue;
 
-                var pt1 = StringToByteArray(temp[0]);
-                var pt2 = StringToByteArray(temp[1]);
+                var pt1 = StringToByteArray(pair[0]);
+                var pt2 = StringToByteArray(pair[1]);
                 var ct1 = speck.encrypt(pt1);
                 var ct2 = speck.encrypt(pt2);
                 sw.WriteLine(ByteArrayToString(ct1) + " " + ByteArrayToString(ct2));
