@@ -78,10 +78,10 @@ namespace SpeckOracle
                              .ToArray();
         }
 
-        public static string ByteArrayToString(byte[] hex)
+        public static string ByteArrayToString(byte[] bytes)
         {
             // Lowercase with no separators, matching the hex form read from the input file.
-            return BitConverter.ToString(hex).Replace("-", string.Empty).ToLower();
+            return BitConverter.ToString(bytes).Replace("-", string.Empty).ToLower();
         }
     }
 }
